@@ -1,0 +1,32 @@
+using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp.Application;
+using Volo.Abp.AutoMapper;
+using Volo.Abp.Modularity;
+using QuaviNia.XTime.Site;
+
+namespace QuaviNia.XTime.DouYin.API;
+
+[DependsOn(
+    typeof(APIDomainModule),
+    typeof(APIApplicationContractsModule),
+    typeof(AbpDddApplicationModule),
+    typeof(AbpAutoMapperModule),
+    typeof(SiteApplicationModule)
+    )]
+public class APIApplicationModule : AbpModule
+{
+    /// <summary>
+    /// Registers AutoMapper as this module's object mapper so services using ObjectMapperContext
+    /// resolve the right profiles.
+    /// </summary>
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        context.Services.AddAutoMapperObjectMapper<APIApplicationModule>();
+        // validate: true makes every mapping in this assembly's profiles get checked at startup,
+        // so an unmapped destination member fails fast.
+        Configure<AbpAutoMapperOptions>(options =>
+        {
+            options.AddMaps<APIApplicationModule>(validate: true);
+        });
+    }
+}
