@@ -1,14 +1,11 @@
 using System;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using QuaviNia.XTime.DouYin.API.APIError;
 using QuaviNia.XTime.DouYin.API.Pay.Public.Dtos;
 using QuaviNia.XTime.DouYin.API.Pay.App.Dtos;
 using Microsoft.Extensions.Logging;
 using Volo.Abp.Application.Services;
-using Volo.Abp.Auditing;
 using Volo.Abp;
-using SKIT.FlurlHttpClient.ByteDance.MicroApp.Models.Util;
 using SKIT.FlurlHttpClient.ByteDance.MicroApp;
 using SKIT.FlurlHttpClient.ByteDance.MicroApp.Models;
 using QuaviNia.XTime.Site.Exceptions;
@@ -16,7 +13,6 @@ using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Site.Application;
 using Volo.Abp.Uow;
 using Microsoft.Extensions.Options;
-using SKIT.FlurlHttpClient.ByteDance.MicroApp.Constants;
 using QuaviNia.XTime.Site.Application.Public.Dtos;
 using QuaviNia.XTime.Site.Application.Config;
 using QuaviNia.XTime.Site.User;
@@ -104,6 +100,7 @@ namespace QuaviNia.XTime.DouYin.API.Pay
                 {
                     _logger.LogInformation("JSAPI 下单成功（状态码：{0}）。", response.GetRawStatus());
                     var prepayId = response.Data.OrderId;
+                    responseDto = new Dictionary<string, string> { ["order_id"] = prepayId };
 
                     return responseDto;
                 }

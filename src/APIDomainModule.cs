@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.XTime.DouYin.API;
+
+public class APIDomainModule : AbpModule
+{
+}

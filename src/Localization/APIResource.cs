@@ -1,0 +1,5 @@
+namespace QuaviNia.XTime.DouYin.API.Localization;
+
+public class APIResource
+{
+}

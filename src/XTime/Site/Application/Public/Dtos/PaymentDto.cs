@@ -1,0 +1,6 @@
+namespace QuaviNia.XTime.Site.Application.Public.Dtos;
+
+public class PaymentDto
+{
+    public Guid ClientId { get; set; }
+}

@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.XTime.Site;
+
+public class SiteApplicationModule : AbpModule
+{
+}
