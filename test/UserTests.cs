@@ -24,11 +24,12 @@ public class UserTests
         return (data.GetProperty("openId").GetString(), data.GetProperty("unionId").GetString());
     }
 
-    private Task<HttpResponseMessage> CallUserAsync(Guid clientId, string code, string inviter = "") =>
-        _host.CreateClient().GetAsync($"/api/app/users-public/dou-yin-user?ApplicationClientId={clientId}&Code={code}&AnoymousCode=&Inviter={inviter}");
+    private static string UserUrl(Guid clientId, string code, string inviter = "") =>
+        $"/api/app/users-public/dou-yin-user?ApplicationClientId={clientId}&Code={code}&AnoymousCode=&Inviter={inviter}";
 
-    private async Task<Guid> GetUserIdAsync(Guid clientId, string code, string inviter = "") =>
-        (await _host.GetAsync($"/api/app/users-public/dou-yin-user?ApplicationClientId={clientId}&Code={code}&AnoymousCode=&Inviter={inviter}")).GetProperty("id").GetGuid();
+    private Task<HttpResponseMessage> CallUserAsync(Guid clientId, string code, string inviter = "") => _host.CreateClient().GetAsync(UserUrl(clientId, code, inviter));
+
+    private async Task<Guid> GetUserIdAsync(Guid clientId, string code, string inviter = "") => (await _host.GetAsync(UserUrl(clientId, code, inviter))).GetProperty("id").GetGuid();
 
     [Fact]
     public async Task Open_id_depends_on_client_and_code_and_union_id_on_code_alone()
@@ -58,7 +59,7 @@ public class UserTests
         var code = Guid.NewGuid().ToString();
         var session = await GetSessionAsync(first, code);
 
-        var user = await _host.GetAsync($"/api/app/users-public/dou-yin-user?ApplicationClientId={first}&Code={code}&AnoymousCode=&Inviter=");
+        var user = await _host.GetAsync(UserUrl(first, code));
         var userId = user.GetProperty("id").GetGuid();
         Assert.EndsWith("@a.com", user.GetProperty("email").GetString());
         Assert.False(string.IsNullOrEmpty(user.GetProperty("name").GetString()));
