@@ -57,7 +57,7 @@ public class HostFixture : WebApplicationFactory<Program>
         return await response.Content.ReadFromJsonAsync<JsonElement>();
     }
 
-    public static async Task AssertRefusedAsync(Task<HttpResponseMessage> call, string code)
+    public static async Task AssertRefusedAsync(Task<HttpResponseMessage> call, string? code)
     {
         var response = await call;
         Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);

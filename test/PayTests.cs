@@ -23,34 +23,36 @@ public class PayTests
         _host = host;
     }
 
-    private async Task<Guid> AddPaymentAsync(Guid clientId)
+    private async Task<Guid> AddPaymentAsync(Guid clientId, string? publicKey = null)
     {
-        var payment = new Payments { Id = Guid.NewGuid(), ClientId = clientId };
+        var payment = new Payments { Id = Guid.NewGuid(), ClientId = clientId, PublicKey = publicKey };
         await _host.AddAsync(payment);
         return payment.Id;
     }
 
     [Fact]
-    public async Task Callback_signature_is_verified_and_only_a_success_is_answered()
+    public async Task Callback_signature_is_verified_with_the_payment_key_and_only_a_success_is_answered()
     {
-        var paymentId = await AddPaymentAsync(await _host.AddClientAsync());
         using var rsa = RSA.Create(2048);
+        using var forger = RSA.Create(2048);
+        var paymentId = await AddPaymentAsync(await _host.AddClientAsync(), Convert.ToBase64String(rsa.ExportSubjectPublicKeyInfo()));
         string Content(string status) => JsonSerializer.Serialize(new { app_id = "tt", status, order_id = "ot-1", out_order_no = "no-1", total_amount = 100, pay_channel = 1 });
-        string Sign(string content) => Convert.ToBase64String(rsa.SignData(Encoding.UTF8.GetBytes($"1700000000\nnonce\n{content}\n"), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
-        async Task<VerifyDouYinSignatureResponseDto?> VerifyAsync(Guid payment, string content, string signature) =>
-            await (await _host.CreateClient().PostAsJsonAsync("/api/app/pay-public/verify-dou-yin-signature", new VerifyDouYinSignatureRequestDto
+        string Sign(string content, RSA key) => Convert.ToBase64String(key.SignData(Encoding.UTF8.GetBytes($"1700000000\nnonce\n{content}\n"), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+        Task<HttpResponseMessage> VerifyAsync(Guid payment, string content, string signature, RSA? sender = null) =>
+            _host.CreateClient().PostAsJsonAsync("/api/app/pay-public/verify-dou-yin-signature", new VerifyDouYinSignatureRequestDto
             {
                 PaymentId = payment, Timestamp = "1700000000", Nonce = "nonce", Content = content, Signature = signature,
-                PublicKey = Convert.ToBase64String(rsa.ExportSubjectPublicKeyInfo()),
-            })).Content.ReadFromJsonAsync<VerifyDouYinSignatureResponseDto?>();
+                PublicKey = Convert.ToBase64String((sender ?? rsa).ExportSubjectPublicKeyInfo()),
+            });
 
         var success = Content("SUCCESS");
-        var answer = await VerifyAsync(paymentId, success, Sign(success));
+        var answer = await (await VerifyAsync(paymentId, success, Sign(success, rsa), forger)).Content.ReadFromJsonAsync<VerifyDouYinSignatureResponseDto?>();
         Assert.Equal(("tt", "ot-1", "no-1", 100, 1, "SUCCESS"), (answer!.AppId, answer.OrderId, answer.OutOrderNo, answer.TotalAmount, answer.PayChannel, answer.Status));
+        Assert.Null(await (await VerifyAsync(paymentId, Content("FAIL"), Sign(Content("FAIL"), rsa))).Content.ReadFromJsonAsync<VerifyDouYinSignatureResponseDto?>());
 
-        Assert.Null(await VerifyAsync(paymentId, success.Replace("100", "1"), Sign(success)));
-        Assert.Null(await VerifyAsync(paymentId, Content("FAIL"), Sign(Content("FAIL"))));
-        Assert.Null(await VerifyAsync(Guid.NewGuid(), success, Sign(success)));
+        await HostFixture.AssertRefusedAsync(VerifyAsync(paymentId, success.Replace("100", "1"), Sign(success, rsa)), "DouYin:VerifySignatureError");
+        await HostFixture.AssertRefusedAsync(VerifyAsync(paymentId, success, Sign(success, forger), forger), "DouYin:VerifySignatureError");
+        await HostFixture.AssertRefusedAsync(VerifyAsync(Guid.NewGuid(), success, Sign(success, rsa)), null);
     }
 
     [Fact]

@@ -48,7 +48,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
 
         var lockName = $"WechatAccessTokenCacheKey_{appId}";
         await using var applicationLock = await _distributedLockFactory.Create(lockName).AcquireAsync();
-        _logger.LogInformation($"获取到锁", appId);
+        _logger.LogInformation("获取到锁：{AppId}", appId);
 
         var accessTokenCacheKey = new AppAccessTokenCacheKey(appId);
         _logger.LogInformation($"获取缓存值  accessTokenCacheKey={accessTokenCacheKey}");
@@ -72,7 +72,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
 
         var requestId = string.Format("{0:X19}", Guid.NewGuid().ToString().Replace("-", string.Empty)) +
                         string.Format("{0:d5}", DateTime.Now.Ticks % 100000);
-        _logger.LogInformation("requestId:", requestId);
+        _logger.LogInformation("requestId:{RequestId}", requestId);
 
         using var client = _clientFactory.Create(appId, appSecret);
         var request = new AppsTokenV2Request

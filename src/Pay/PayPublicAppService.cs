@@ -46,10 +46,11 @@ namespace QuaviNia.XTime.DouYin.API.Pay
                 _logger.LogInformation($"--成功回调通知验签开始--");
 
 
+                PaymentDto paymentDto;
                 using (_dataFilter.Disable<IMultiTenant>())
                 {
                     _logger.LogInformation($"_dataFilter.Disable<IMultiTenant>()");
-                    PaymentDto paymentDto = await _paymentsPublicAppService.GetCreateOrderPayments(input.PaymentId);
+                    paymentDto = await _paymentsPublicAppService.GetCreateOrderPayments(input.PaymentId);
                     if (paymentDto is null)
                     {
                         throw new BusinessException(message: "payment 配置信息不存在", logLevel: LogLevel.Warning);
@@ -60,7 +61,7 @@ namespace QuaviNia.XTime.DouYin.API.Pay
 
                 byte[] messageBytes = Encoding.UTF8.GetBytes(message);
                 using var rsa = RSA.Create();
-                rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(input.PublicKey), out _);
+                rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(paymentDto.PublicKey), out _);
                 bool result = rsa.VerifyData(messageBytes, Convert.FromBase64String(input.Signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 
                 if (!result)
@@ -103,9 +104,10 @@ namespace QuaviNia.XTime.DouYin.API.Pay
 
 
             }
-            catch
+            catch (Exception e)
             {
-                return null;
+                _logger.LogError(e, "抖音回调通知验签出现异常");
+                throw;
             }
         }
 

@@ -46,7 +46,7 @@ public class QRCodesPublicAppService: APIAppService, IQRCodesPublicAppService
         }
         var accessToken = await _accessTokenAppService.GetAccessTokenAsync(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret).ConfigureAwait(false);
 
-        DouyinMicroAppClient client = _clientFactory.Create(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret);
+        using DouyinMicroAppClient client = _clientFactory.Create(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret);
 
         // Caller's colours, width, path, icon and shape options go straight to the platform
         // unchanged, with no local defaults or range checks.

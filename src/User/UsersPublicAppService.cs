@@ -75,7 +75,7 @@ public class UsersPublicAppService : APIAppService, IUsersPublicAppService
         }
         var accessToken = await _accessTokenAppService.GetAccessTokenAsync(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret).ConfigureAwait(false);
 
-        DouyinMicroAppClient client = _clientFactory.Create(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret);
+        using DouyinMicroAppClient client = _clientFactory.Create(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret);
         AppsJsCode2SessionV2Request request = new AppsJsCode2SessionV2Request
         {
             AccessToken = accessToken.AccessToken,
@@ -134,7 +134,7 @@ public class UsersPublicAppService : APIAppService, IUsersPublicAppService
         }
         var accessToken = await _accessTokenAppService.GetAccessTokenAsync(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret).ConfigureAwait(false);
 
-        DouyinMicroAppClient client = _clientFactory.Create(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret);
+        using DouyinMicroAppClient client = _clientFactory.Create(applicationClient.Config.PlatformAppId, applicationClient.Config.PlatformAppSecret);
         AppsJsCode2SessionV2Request request = new AppsJsCode2SessionV2Request
         {
             AccessToken = accessToken.AccessToken,

@@ -19,7 +19,7 @@ public class VerifyDouYinSignatureRequestDto
     public string Signature { get; set; } = string.Empty;
 
     /// <summary>
-    /// Base64 SubjectPublicKeyInfo.
+    /// Not used: the signature is checked with the payment's stored platform key.
     /// </summary>
     public string PublicKey { get; set; } = string.Empty;
 }

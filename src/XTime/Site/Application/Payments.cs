@@ -9,6 +9,11 @@ public class Payments
     public Guid Id { get; set; }
 
     public Guid ClientId { get; set; }
+
+    /// <summary>
+    /// Base64 SubjectPublicKeyInfo of the platform key that signs this payment's callbacks.
+    /// </summary>
+    public string? PublicKey { get; set; }
 }
 
 public interface IPaymentsPublicAppService
@@ -31,6 +36,6 @@ public class PaymentsPublicAppService : ApplicationService, IPaymentsPublicAppSe
     public async Task<PaymentDto?> GetCreateOrderPayments(Guid paymentId)
     {
         var payment = await _paymentsRepository.FirstOrDefaultAsync(x => x.Id == paymentId);
-        return payment is null ? null : new PaymentDto { ClientId = payment.ClientId };
+        return payment is null ? null : new PaymentDto { ClientId = payment.ClientId, PublicKey = payment.PublicKey };
     }
 }
