@@ -70,7 +70,7 @@ namespace QuaviNia.XTime.DouYin.API.Pay
                 }
 
 
-                var verifyDto = JsonHelper.Deserialize<VierfyDouYinDataDto>(input.Content);
+                var verifyDto = JsonHelper.Deserialize<VerifyDouYinDataDto>(input.Content);
                 if (verifyDto is null)
                 {
                     throw new DataNotExistsErrorException("Content");

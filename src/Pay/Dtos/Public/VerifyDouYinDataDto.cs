@@ -3,7 +3,7 @@ namespace QuaviNia.XTime.DouYin.API.Pay.Dtos.Public;
 /// <summary>
 /// The payment callback's JSON, its members named as the platform sends them.
 /// </summary>
-public class VierfyDouYinDataDto
+public class VerifyDouYinDataDto
 {
     public string? app_id { get; set; }
 
