@@ -62,8 +62,8 @@ namespace QuaviNia.XTime.DouYin.API.Pay
                 {
                     throw new BusinessException("ApplicationClient", logLevel: LogLevel.Warning);
                 }
-                var appcationClientConfig = JsonHelper.Deserialize<ApplicationClientConfig>(applicationClient.Config);
-                if (appcationClientConfig is null)
+                var applicationClientConfig = JsonHelper.Deserialize<ApplicationClientConfig>(applicationClient.Config);
+                if (applicationClientConfig is null)
                 {
                     throw new BusinessException("ApplicationClientConfig", logLevel: LogLevel.Warning);
                 }
@@ -76,7 +76,7 @@ namespace QuaviNia.XTime.DouYin.API.Pay
 
                 var douyinOptions = new DouyinMicroAppClientOptions
                 {
-                    ECPaySalt = appcationClientConfig.PlatfromPaySecret,
+                    ECPaySalt = applicationClientConfig.PlatfromPaySecret,
                 };
                 using var client = new DouyinMicroAppClient(douyinOptions);
                 var goodsList = new List<AppsTradeCreateOrderV2Request.Types.Goods>();

@@ -204,10 +204,10 @@ public class UsersPublicAppService : APIAppService, IUsersPublicAppService
         _logger.LogInformation("添加角色");
         // Only roles that are both public and default are given; if none match, the user is
         // created with no roles.
-        var role = (await _roleRepository.GetListAsync().ConfigureAwait(false)).Where(s => s.IsPublic && s.IsDefault);
-        if(role is not null && role.Any())
+        var roles = (await _roleRepository.GetListAsync().ConfigureAwait(false)).Where(s => s.IsPublic && s.IsDefault);
+        if(roles is not null && roles.Any())
         {
-            role.ToList().ForEach(s => iUser.AddRole(s.Id));
+            roles.ToList().ForEach(s => iUser.AddRole(s.Id));
         }
         _logger.LogInformation("新用户role:"+JsonHelper.SerializeObject(iUser));
        
@@ -242,8 +242,8 @@ public class UsersPublicAppService : APIAppService, IUsersPublicAppService
         if (!string.IsNullOrEmpty(input.Inviter))
         {
             _logger.LogInformation($"邀请关系start:{input.Inviter}");
-            var userReveationship = await _userRelationshipsManager.CreateAsync(iUser.Id, input.Inviter).ConfigureAwait(false);
-            _logger.LogInformation($"邀请关系end:{JsonHelper.SerializeObject(userReveationship)}");
+            var userRelationship = await _userRelationshipsManager.CreateAsync(iUser.Id, input.Inviter).ConfigureAwait(false);
+            _logger.LogInformation($"邀请关系end:{JsonHelper.SerializeObject(userRelationship)}");
         }
         return iUser;
     }
