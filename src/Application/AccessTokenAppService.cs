@@ -36,7 +36,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
     {
         _distributedCacheExtension = distributedCacheExtension;
         _distributedLockFactory = distributedLockFactory;
-        this._logger = logger;
+        _logger = logger;
         _clientFactory = clientFactory;
     }
 
@@ -44,7 +44,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
     {
         _logger.LogInformation($"--获取 AccessToken 开始--");
 
-        if (cancellationToken.IsCancellationRequested) cancellationToken.ThrowIfCancellationRequested();
+        cancellationToken.ThrowIfCancellationRequested();
 
         var lockName = $"WechatAccessTokenCacheKey_{appId}";
         await using var applicationLock = await _distributedLockFactory.Create(lockName).AcquireAsync();
@@ -87,7 +87,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
         {
             _logger.LogInformation($"Error:" + response.ErrorMessage);
             _logger.LogInformation($"Subcode:" + response.RawText);
-            _logger.LogInformation($"{"调用过程出错，请稍后再试"}");
+            _logger.LogInformation("调用过程出错，请稍后再试");
             throw new BusinessException("AccessTokenAppService", "调用过程出错，请稍后再试");
         }
         else
@@ -126,7 +126,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
                 );
             }
 
-            _logger.LogInformation($"{"调用成功"},{response.GetRawStatus()}");
+            _logger.LogInformation($"调用成功,{response.GetRawStatus()}");
 
             _logger.LogInformation($"--获取 AccessToken 结束--");
 

@@ -99,8 +99,7 @@ namespace QuaviNia.XTime.DouYin.API.Pay
                 if (response.IsSuccessful())
                 {
                     _logger.LogInformation("JSAPI 下单成功（状态码：{0}）。", response.GetRawStatus());
-                    var prepayId = response.Data.OrderId;
-                    responseDto = new Dictionary<string, string> { ["order_id"] = prepayId };
+                    responseDto = new Dictionary<string, string> { ["order_id"] = response.Data.OrderId };
 
                     return responseDto;
                 }

@@ -79,9 +79,9 @@ namespace QuaviNia.XTime.DouYin.API.Pay
                 if ("SUCCESS".Equals(verifyDto.status))
                 {
                     _logger.LogInformation($"--成功回调解密成功--");
-                    var decryptResponse = new VerifyDouYinSignatureResponseDto
+                    return new VerifyDouYinSignatureResponseDto
                     {
-                        AppId = verifyDto!.app_id,
+                        AppId = verifyDto.app_id,
                         ChannelPayId = verifyDto.channel_pay_id,
                         DiscountAmount = verifyDto.discount_amount,
                         EventTime = verifyDto.event_time,
@@ -94,7 +94,6 @@ namespace QuaviNia.XTime.DouYin.API.Pay
                         TotalAmount = verifyDto.total_amount,
                         UserBillPayId = verifyDto.user_bill_pay_id,
                     };
-                    return decryptResponse;
                 }
                 else
                 {

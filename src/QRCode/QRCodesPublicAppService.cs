@@ -76,7 +76,6 @@ public class QRCodesPublicAppService: APIAppService, IQRCodesPublicAppService
         }
         // On success the raw response body is the image itself, so the bytes are returned as
         // received.
-        byte[] response = result.GetRawBytes();
-        return response;
+        return result.GetRawBytes();
     }
 }

@@ -119,8 +119,7 @@ public class UsersPublicAppService : APIAppService, IUsersPublicAppService
         // not spent.
         if (CurrentUser.Id.HasValue)
         {
-            var user = await _identityUserManager.GetByIdAsync(CurrentUser.Id.Value).ConfigureAwait(false);
-            iUser = user;
+            iUser = await _identityUserManager.GetByIdAsync(CurrentUser.Id.Value).ConfigureAwait(false);
             if (iUser is not null)
             {
                 return iUser;
@@ -171,8 +170,7 @@ public class UsersPublicAppService : APIAppService, IUsersPublicAppService
             _logger.LogInformation("获取ProviderKey");
             string providerKey = loginProvider.Id.ToString();
             _logger.LogInformation($"获取ProviderKey{providerKey}");
-            IdentityUser user = await _identityUserManager.GetByIdAsync(loginProvider.UserId).ConfigureAwait(false);
-            iUser = user;
+            iUser = await _identityUserManager.GetByIdAsync(loginProvider.UserId).ConfigureAwait(false);
             _logger.LogInformation("providerKey:" + JsonHelper.SerializeObject(iUser));
             // A provider pointing at a missing or empty user id is treated as absent data rather
             // than silently registering a duplicate.
